@@ -242,6 +242,7 @@ public class ConnectionManager : MonoBehaviour
                 profileEmail = (string)data["data"]["email"];
 
 				yield return StartCoroutine("GetProfile");
+				if (!silent) uiManager.OpenAfterLogin();
 			}
         }
         else if (!silent)

@@ -137,7 +137,7 @@ public class DeviceManager : MonoBehaviour
             }
 
             // Leave the pattern invisible if the device is disconnected.
-            if (invalidDevice) {
+            if (deviceID == "invalid") {
                 alpha = 0.0f;
             }
 

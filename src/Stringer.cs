@@ -1,0 +1,9 @@
+using UnityEngine.UI;
+
+// One catch on the stringer; a new, unsaved catch has id -1
+public class Stringer
+{
+	public int id = -1;
+	public string date, species, weight, location, condidtions, lureBait, notes, fileName;
+	public Image picture;
+}
