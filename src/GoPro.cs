@@ -21,8 +21,7 @@ public class GoPro : MonoBehaviour
 	// Seconds to record; bad text counts as 0
 	public void SetRecordLength(string length)
 	{
-		int seconds;
-		int.TryParse(length, out seconds);
+		int.TryParse(length, out int seconds);
 		PlayerPrefs.SetInt("GoProRecordLength", seconds);
 	}
 
