@@ -6,6 +6,7 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -83,13 +84,20 @@ public static class Host
 
 	static IEnumerable<GameObject> Scene() => EngineHost.Objects.Where(o => o.transform.parent == null).ToList().SelectMany(Shown);
 
-	/// <summary>'/'-separated names matched against the end of an active object's path; NAME#N is the N-th.</summary>
+	/// <summary>'/'-separated names matched against the end of an active object's path; NAME#N is the
+	/// N-th, and what follows it is looked for inside it.</summary>
 	public static GameObject Find(string path)
 	{
-		string[] parts = path.Split('#');
-		int index = parts.Length > 1 ? int.Parse(parts[1]) : 0;
-		GameObject found = Scene().Where(o => ("/" + o.path).EndsWith("/" + parts[0])).Skip(index).FirstOrDefault();
-		return found ?? throw new ArgumentException("nothing shown at " + path);
+		IEnumerable<GameObject> scope = Scene();
+		GameObject found = null;
+		foreach (string step in Regex.Split(path, "(?<=#[0-9]+)/"))
+		{
+			string[] parts = step.Split('#');
+			int index = parts.Length > 1 ? int.Parse(parts[1]) : 0;
+			found = scope.Where(o => ("/" + o.path).EndsWith("/" + parts[0])).Skip(index).FirstOrDefault();
+			scope = found != null ? Shown(found) : throw new ArgumentException("nothing shown at " + path);
+		}
+		return found;
 	}
 
 	static object Convert(string text, Type type)

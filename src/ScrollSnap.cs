@@ -11,6 +11,7 @@ public class ScrollSnap : MonoBehaviour
 	ScrollRect scrollRect;
 	float from;
 	float target;
+	float position;
 	float time = snapTime;
 
 	void Awake()
@@ -20,16 +21,19 @@ public class ScrollSnap : MonoBehaviour
 
 	void Update()
 	{
-		if (time < snapTime)
+		// A position set elsewhere (ShowDevice without sliding) ends the slide
+		if (time < snapTime && scrollRect.horizontalNormalizedPosition == position)
 		{
 			time = Mathf.Min(time + Time.deltaTime, snapTime);
-			scrollRect.horizontalNormalizedPosition = Mathf.Lerp(from, target, time / snapTime);
+			position = Mathf.Lerp(from, target, time / snapTime);
+			scrollRect.horizontalNormalizedPosition = position;
 		}
 	}
 
 	public void SnapTo(int index)
 	{
 		from = scrollRect.horizontalNormalizedPosition;
+		position = from;
 		target = numItems > 1 ? (float)index / (numItems - 1) : 0.0f;
 		time = 0.0f;
 	}
