@@ -195,6 +195,7 @@ public class ConnectionManager : MonoBehaviour
 		loggedIn = false;
 
         ResetProfile();
+        profile.Refresh();
         stringers.Clear();
         stringerList.Refresh();
 	}
