@@ -123,6 +123,20 @@ public class ServerJobTests : ServerTest
 	}
 
 	[Fact]
+	public void FishOnYesWhileSignedInOpensEditorWithCameraWhenSet()
+	{
+		Login();
+		Do("ble appear AA:01");
+		Do("UIManager OpenSettings");
+		Do("set Settings/FishOnAutoCamera On");
+		FishOn();
+		Do("NotificationManager AlertResponse true");
+		Assert.True(Shown("MenuCanvas/MyStringerAdd"));
+		Assert.Contains("camera takes a photo", Said);
+		Assert.Equal("photo", Icon("MyStringerAdd/Picture"));
+	}
+
+	[Fact]
 	public void EditProfileShowsChangesOnProfile()
 	{
 		Login();
