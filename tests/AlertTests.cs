@@ -9,12 +9,6 @@ public class AlertTests : AppTest
 	static int Count(string line) => Said.Count(s => s.StartsWith(line));
 	const string Question = "alert: Alert: Did you catch a fish? [YES] [NO]";
 
-	static void FishOn(string id)
-	{
-		Do("ble send " + id + " " + Packet(8192));
-		Do("ble send " + id + " " + Packet(8192));
-	}
-
 	[Fact]
 	public void BiteSoundsPopsUpAndShowsDeviceVibratingOnlyWhereSet()
 	{

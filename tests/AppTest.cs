@@ -49,6 +49,14 @@ public abstract class AppTest : IDisposable
 	/// <summary>A 20-byte gyro packet: nine samples of the same raw value.</summary>
 	protected static string Packet(short raw) => "01" + string.Concat(Enumerable.Repeat(((ushort)raw).ToString("X4"), 9)) + "00";
 
+	/// <summary>The sensor (found if it isn't yet) sends two packets of full movement: a fish on.</summary>
+	protected static void FishOn(string id = "AA:01")
+	{
+		Do("ble appear " + id);
+		Do("ble send " + id + " " + Packet(8192));
+		Do("ble send " + id + " " + Packet(8192));
+	}
+
 	public void Dispose()
 	{
 		Assert.Empty(EngineHost.errors);

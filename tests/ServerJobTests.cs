@@ -24,13 +24,6 @@ public abstract class ServerTest : AppTest
 		Wait(0.2);
 	}
 
-	protected static void FishOn()
-	{
-		Do("ble appear AA:01");
-		Do("ble send AA:01 " + Packet(8192));
-		Do("ble send AA:01 " + Packet(8192));
-	}
-
 	/// <summary>Types a zip code once the start's GPS lookup is over, and waits for its lookup.</summary>
 	protected static void Zip(string zip)
 	{
