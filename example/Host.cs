@@ -175,6 +175,7 @@ public static class Host
 					InputField f => "[" + f.text + "]",
 					Slider s => "slider " + s.value.ToString("0.00", CultureInfo.InvariantCulture),
 					Dropdown d => "dropdown " + d.value,
+					ScrollRect r => "scroll " + r.horizontalNormalizedPosition.ToString("0.00", CultureInfo.InvariantCulture),
 					Image i when i.sprite != null || i.color != Color.white || ((RectTransform)o.transform).anchoredPosition != Vector2.zero => "image " + i.sprite?.name + " " + i.color
 						+ (((RectTransform)o.transform).anchoredPosition == Vector2.zero ? "" : " at " + ((RectTransform)o.transform).anchoredPosition),
 					_ => null

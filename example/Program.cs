@@ -6,6 +6,8 @@ using System.Threading;
 using UnityEngine;
 
 Scene.Load();
+// Unity runs every Start and a first frame before a person can touch anything
+EngineHost.Frame();
 Console.WriteLine("app started; type commands, one a line");
 BlockingCollection<string> lines = new BlockingCollection<string>();
 new Thread(() =>

@@ -70,6 +70,7 @@ public static class Scene
 		Device device = root.AddComponent<Device>();
 		device.graphImage = Add<Image>("Graph", root);
 		device.pauseImage = Add<Image>("Paused", root);
+		device.pauseImage.sprite = Blank("Paused");
 		device.pauseImage.gameObject.SetActive(false);
 		device.sliderBiteLine = Bar("BiteLine", root, 0, 1, 0.5f, device.ChangeBiteLine);
 		device.sliderFishOnLine = Bar("FishOnLine", root, 0, 1, 0.75f, device.ChangeFishOnLine);
@@ -85,6 +86,7 @@ public static class Scene
 		device.idText = Label("Id", root);
 		device.popup = Add<DevicePopup>("Popup", root);
 		((RectTransform)device.popup.transform).sizeDelta = new Vector2(360, 60);
+		device.popup.gameObject.AddComponent<Image>().sprite = Blank("Popup");
 		Label("Text", device.popup.gameObject, "Bite!");
 		return root;
 	}
@@ -150,12 +152,14 @@ public static class Scene
 		deviceManager.deviceScrollRect = devices;
 		deviceManager.deviceParent = deviceParent;
 
-		// The menu canvas, off to the left at home, with every view hidden
+		// The menu canvas, off to the left at home
 		ui.menuCanvas = Add<AnimatedUI>("MenuCanvas", null);
 		RectTransform menu = (RectTransform)ui.menuCanvas.transform;
 		menu.sizeDelta = new Vector2(360, 640);
 		menu.anchoredPosition = new Vector2(-360, 0);
-		GameObject m = menu.gameObject;
+
+		// The views, over the device view with the menu closed, every one hidden
+		GameObject m = ui.deviceCanvas.gameObject;
 
 		GameObject view = ui.weatherView = Make("Weather", m, false);
 		Weather weather = view.AddComponent<Weather>();
@@ -266,7 +270,7 @@ public static class Scene
 		deviceList.deviceManager = deviceManager;
 		deviceList.scrollRect = view.AddComponent<ScrollRect>();
 		deviceList.content = deviceList.gameObject;
-		deviceList.noDeviceMessage = Label("NoDevice", view, "No Bite Buddy connected");
+		deviceList.noDeviceMessage = Label("NoDevice", view, "No device connected");
 		deviceList.devicePrefab = GameObject.Prefab("DeviceRow", () =>
 		{
 			GameObject row = Make("DeviceRow");

@@ -253,8 +253,9 @@ public class DeviceManager : MonoBehaviour
         deviceData.sliderFishOnLine = device.sliderFishOnLine;
         deviceData.sliderSensitivity = device.sliderSensitivity;
 
+        float fishOnLine = PlayerPrefs.GetFloat(device.deviceID + ":FishOnSlider", 0.75f);
         deviceData.sliderBiteLine.value = PlayerPrefs.GetFloat(device.deviceID + ":BiteLineSlider", 0.5f);
-        deviceData.sliderFishOnLine.value = PlayerPrefs.GetFloat(device.deviceID + ":FishOnSlider", 0.75f);
+        deviceData.sliderFishOnLine.value = fishOnLine;
         // Sensitivity defaults to 2.0, a multiplier on the raw reading, not a 0 to 1 fraction like
         // the other two sliders.
         deviceData.sliderSensitivity.value = PlayerPrefs.GetFloat(device.deviceID + ":SensitivitySlider", 2.0f);

@@ -48,7 +48,7 @@ public class AlertTests : AppTest
 		Do("NotificationManager AlertResponse true");
 		Assert.Contains("alert: Alert: In order to submit a fish, please sign in. [YES] [NO]", Said);
 		Do("NotificationManager AlertResponse true");
-		Assert.True(Shown("MenuCanvas/Login"));
+		Assert.True(Shown("DeviceCanvas/Login"));
 	}
 
 	[Fact]

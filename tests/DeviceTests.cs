@@ -47,13 +47,14 @@ public class DeviceTests : AppTest
 		Assert.Equal(0.9f, Dev("AA:01").sliderFishOnLine.value);
 		Assert.Equal(new Vector2(112, 0), At("AA:01/RightFishOnLine"));
 		Assert.Equal(0.9f, PlayerPrefs.GetFloat("AA:01:FishOnSlider"));
+		Do("set AA:01/FishOnLine 1");
 		Do("focus false");
 		Start();
 		Do("ble appear AA:01");
 		Assert.Equal(0.9f, PlayerPrefs.GetFloat("AA:01:BiteLineSlider"));
 		Assert.Equal(3f, Dm.GetSensativity(Dev("AA:01")));
 		Assert.Equal(new Vector2(-92, 0), At("AA:01/LeftBiteLine"));
-		Assert.Equal(new Vector2(-112, 0), At("AA:01/LeftFishOnLine"));
+		Assert.Equal(new Vector2(-120, 0), At("AA:01/LeftFishOnLine"));
 	}
 
 	[Fact]

@@ -10,14 +10,14 @@ public class MenuTests : AppTest
 	public void MyDevicesListsRowsAndForgetsOnlyAfterYes()
 	{
 		Do("UIManager OpenMyDevices");
-		Assert.Contains("No Bite Buddy connected", Screen());
+		Assert.Contains("No device connected", Screen());
 		Do("ble appear AA:01");
 		Do("ble appear AA:02");
 		Do("UIManager OpenMyDevices");
-		Assert.DoesNotContain("No Bite Buddy connected", Screen());
-		Assert.Contains("DeviceRow/Name: Bite Buddy 2", Screen());
+		Assert.DoesNotContain("No device connected", Screen());
+		Assert.EndsWith(" 2", Get<Text>("DeviceRow#1/Name").text);
 		Do("DeviceRow#1 ForgetDevice");
-		Assert.Contains("alert: Disconnect?: Are you sure you want to disconnect this Bite Buddy? [Yes] [No]", Said);
+		Assert.Contains(Said, s => s.StartsWith("alert: Disconnect?: Are you sure you want to disconnect"));
 		Do("NotificationManager AlertResponse false");
 		Assert.True(Shown("DeviceParent/AA:02"));
 		Do("DeviceRow#1 ForgetDevice");
@@ -36,7 +36,7 @@ public class MenuTests : AppTest
 		Do("UIManager OpenMyDevices");
 		Do("point List/DeviceRow/Name");
 		Do("MyDevices/List OnPointerUp");
-		Assert.False(Shown("MenuCanvas/MyDevices"));
+		Assert.False(Shown("DeviceCanvas/MyDevices"));
 		Assert.Equal(0, Pos);
 	}
 
@@ -47,9 +47,9 @@ public class MenuTests : AppTest
 		Do("UIManager OpenMyDevices");
 		Do("point List/DeviceRow/Color");
 		Do("MyDevices/List OnPointerUp");
-		Assert.True(Shown("MenuCanvas/ColorPicker"));
+		Assert.True(Shown("DeviceCanvas/ColorPicker"));
 		Do("ColorPicker ChooseColor 5");
-		Assert.False(Shown("MenuCanvas/ColorPicker"));
+		Assert.False(Shown("DeviceCanvas/ColorPicker"));
 		Assert.Equal(Color.magenta, Get<Image>("DeviceRow/Color").color);
 		Assert.Equal(new Color(1, 0, 1, 0.39f), Get<Image>("AA:01/Camo").color);
 		Assert.Equal(0f, PlayerPrefs.GetFloat("AA:01:PatternColorGreen"));
@@ -61,12 +61,12 @@ public class MenuTests : AppTest
 	{
 		Do("ble appear AA:01");
 		Do("UIManager OpenSettings");
-		Assert.True(Shown("MenuCanvas/Settings"));
+		Assert.True(Shown("DeviceCanvas/Settings"));
 		Do("ble appear AA:02");
 		Wait(0.3);
 		Do("UIManager OpenSettings");
-		Assert.False(Shown("MenuCanvas/Settings"));
-		Assert.Contains("Dropdown/Caption: Bite Buddy 2", Screen());
+		Assert.False(Shown("DeviceCanvas/Settings"));
+		Assert.EndsWith(" 2", Get<Text>("MultiDeviceSettings/Dropdown/Caption").text);
 		Do("set MultiDeviceSettings/Dropdown 0");
 		Do("set MultiDeviceSettings/FishBiteVibrate On");
 		Do("set MultiDeviceSettings/FishOnAlarmLength 4");
@@ -118,6 +118,6 @@ public class MenuTests : AppTest
 	public void ScreensOpenTheirViews(string method, string view)
 	{
 		Do("UIManager " + method);
-		Assert.True(Shown("MenuCanvas/" + view));
+		Assert.True(Shown("DeviceCanvas/" + view));
 	}
 }

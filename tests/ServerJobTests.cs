@@ -15,7 +15,7 @@ public abstract class ServerTest : AppTest
 	protected static string Icon(string path) => Get<Image>(path).sprite.name;
 	protected static float Bar(string name) => Get<RectTransform>("Forecast/" + name).anchorMax.y;
 	protected static List<Stringer> Catches => Get<ConnectionManager>("ConnectionManager").GetStringers();
-	protected static List<WeatherForecast> Hours => Get<Weather>("MenuCanvas/Weather").forecastContent.GetComponentsInChildren<WeatherForecast>().ToList();
+	protected static List<WeatherForecast> Hours => Get<Weather>("DeviceCanvas/Weather").forecastContent.GetComponentsInChildren<WeatherForecast>().ToList();
 
 	protected static void Login(string password = "secret")
 	{
@@ -49,7 +49,7 @@ public class ServerJobTests : ServerTest
 	public void SignInShowsProfileAndCatches()
 	{
 		Login();
-		Assert.True(Shown("MenuCanvas/Profile"));
+		Assert.True(Shown("DeviceCanvas/Profile"));
 		Assert.Equal("Sam Rivers\nSan Francisco, CA\nangler@example.com", T("Profile/Text"));
 		Assert.Equal("http://catchlog.example/assets/img/users/angler.png", Icon("Profile/Photo"));
 		Do("UIManager OpenMyStringer");
@@ -62,7 +62,7 @@ public class ServerJobTests : ServerTest
 		Login("nope");
 		Assert.Contains("alert: Login Failed: Incorrect username or password. [Ok]", Said);
 		Do("NotificationManager AlertResponse true");
-		Assert.True(Shown("MenuCanvas/Login"));
+		Assert.True(Shown("DeviceCanvas/Login"));
 	}
 
 	[Fact]
@@ -88,7 +88,7 @@ public class ServerJobTests : ServerTest
 		Do("UIManager OpenMyStringer");
 		Assert.False(Shown("StringerRow"));
 		Do("UIManager OpenLoginOrProfile");
-		Assert.True(Shown("MenuCanvas/Login"));
+		Assert.True(Shown("DeviceCanvas/Login"));
 		Assert.DoesNotContain("Sam", profile);
 	}
 
@@ -96,12 +96,12 @@ public class ServerJobTests : ServerTest
 	public void LoginFromMyStringerLandsOnItOnce()
 	{
 		Do("UIManager OpenLoginOrMyStringer");
-		Assert.True(Shown("MenuCanvas/Login"));
+		Assert.True(Shown("DeviceCanvas/Login"));
 		Login();
-		Assert.True(Shown("MenuCanvas/MyStringer"));
+		Assert.True(Shown("DeviceCanvas/MyStringer"));
 		Do("ConnectionManager ClearToken");
 		Login();
-		Assert.True(Shown("MenuCanvas/Profile"));
+		Assert.True(Shown("DeviceCanvas/Profile"));
 	}
 
 	[Fact]
@@ -112,7 +112,7 @@ public class ServerJobTests : ServerTest
 		Assert.Contains("alert: Alert: In order to submit a fish, please sign in. [YES] [NO]", Said);
 		Do("NotificationManager AlertResponse true");
 		Login();
-		Assert.True(Shown("MenuCanvas/MyStringerAdd"));
+		Assert.True(Shown("DeviceCanvas/MyStringerAdd"));
 	}
 
 	[Fact]
@@ -124,7 +124,7 @@ public class ServerJobTests : ServerTest
 		Do("set Settings/FishOnAutoCamera On");
 		FishOn();
 		Do("NotificationManager AlertResponse true");
-		Assert.True(Shown("MenuCanvas/MyStringerAdd"));
+		Assert.True(Shown("DeviceCanvas/MyStringerAdd"));
 		Assert.Contains("camera takes a photo", Said);
 		Assert.Equal("photo", Icon("MyStringerAdd/Picture"));
 	}

@@ -34,7 +34,7 @@ public class ServerRuleTests : ServerTest
 		Login();
 		Do("UIManager OpenEditStringer");
 		Do("MyStringerAdd Delete");
-		Assert.True(Shown("MenuCanvas/MyStringer"));
+		Assert.True(Shown("DeviceCanvas/MyStringer"));
 		Assert.DoesNotContain(Said, s => s.StartsWith("delete"));
 		Assert.Equal(2, Catches.Count);
 	}
@@ -60,7 +60,7 @@ public class ServerRuleTests : ServerTest
 		Wait(1.5);
 		Assert.Equal(3, console.ToString().Split("Failed Logged").Length); // tried again at start
 		Assert.DoesNotContain(Said, s => s.StartsWith("alert"));
-		Assert.False(Shown("MenuCanvas/Login"));
+		Assert.False(Shown("DeviceCanvas/Login"));
 	}
 
 	[Fact]

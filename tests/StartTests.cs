@@ -7,8 +7,8 @@ public class StartTests : AppTest
 	public void StartShowsPlaceholderAndUnpacksSounds()
 	{
 		Assert.True(Shown("DeviceParent/invalid"));
-		Assert.False(Shown("MenuCanvas/Weather"));
+		Assert.False(Shown("DeviceCanvas/Weather"));
 		Wait(1.5);
-		Assert.True(File.Exists(Path.Combine(appData, "WoopWoop_PREVIEW.mp3")));
+		Assert.NotEmpty(File.ReadAllBytes(Path.Combine(appData, "WoopWoop_PREVIEW.mp3")));
 	}
 }
