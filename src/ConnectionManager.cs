@@ -136,6 +136,7 @@ public class ConnectionManager : MonoBehaviour
         profileCity         = string.Empty;
         profileState        = string.Empty;
         profileEmail        = string.Empty;
+        profileUsername     = string.Empty;
         imageManager.CreateSprite(ref profileImage, "blankProfile", blankProfileTexture);
     }
 
@@ -263,10 +264,12 @@ public class ConnectionManager : MonoBehaviour
 
 		yield return www;
 
-		JSONNode data = JSON.Parse(www.text);
+		// A failed request reads as a profile without data, so the catches are still loaded.
+		JSONNode data = JSON.Parse(www.text) ?? JSON.Parse("{}");
 		ProcessProfile(data);
 
-        imageManager.CreateSprite(ref profileImage, imageURL + (string)data["data"]["image_name"], blankProfileTexture);
+        string imageName = (string)data["data"]["image_name"];
+        imageManager.CreateSprite(ref profileImage, string.IsNullOrEmpty(imageName) || imageName == "null" ? "blankProfile" : imageURL + imageName, blankProfileTexture);
         profile.Refresh();
         profileEditor.Refresh();
         
@@ -292,7 +295,7 @@ public class ConnectionManager : MonoBehaviour
 
 		yield return www;
 
-		JSONNode data = JSON.Parse(www.text);
+		JSONNode data = JSON.Parse(www.text) ?? JSON.Parse("{}");
 
 		for (int i = 0; i < data["data"].Count; i++)
 		{

@@ -40,7 +40,12 @@ public class DeviceDropdown : MonoBehaviour
 
     public void OnValueChanged(int value)
     {
-        if (value != activeValue)
+        // The blank last entry picks no device: the dropdown goes back to the one shown
+        if (value == devices.Count)
+        {
+            dropdown.value = activeValue;
+        }
+        else if (value != activeValue)
         {
             activeValue = value;
             dropdown.captionText.text = "Bite Buddy " + (value + 1);

@@ -51,7 +51,8 @@ public class DevicePopup : MonoBehaviour {
         if (show) {
             show = false;
             this.timeToAnimate = timeToAnimate;
-            timeAnimating = 0.0f;
+            // A hide before the show has ended starts from where the panel is.
+            timeAnimating = timeToAnimate - Mathf.Min(timeAnimating, timeToAnimate);
         }
     }
 }

@@ -91,7 +91,8 @@ public class Forecast : MonoBehaviour {
         WWW www = new WWW(urlBase + "&zip=" + locationManager.Zipcode());
         yield return www;
 
-        JSONNode fishingData = JSON.Parse(www.text);
+        // A failed or empty reply reads as one without data: No Data and zero scores.
+        JSONNode fishingData = JSON.Parse(www.text) ?? JSON.Parse("[{}]");
 
         moonOverheadText.text = fishingData[0]["moonoverhead"];
         moonUnderfooText.text = fishingData[0]["moonunderfoot"];
@@ -136,7 +137,7 @@ public class Forecast : MonoBehaviour {
         www = new WWW(url);
 		yield return www;
 
-        JSONNode tideData = JSON.Parse(www.text); 
+        JSONNode tideData = JSON.Parse(www.text) ?? JSON.Parse("{}"); 
         
         string morningTide0 = "No Data";
         string morningTide1 = string.Empty;

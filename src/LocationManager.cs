@@ -105,7 +105,7 @@ public class LocationManager : MonoBehaviour
 		WWW www = new WWW(lookupUrl + query + ".json");
 		yield return www;
 
-		JSONNode location = JSON.Parse(www.text)["location"];
+		JSONNode location = (JSON.Parse(www.text) ?? JSON.Parse("{}"))["location"];
 		if (location != null)
 		{
 			if (gps)

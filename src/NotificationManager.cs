@@ -400,15 +400,17 @@ public class NotificationManager : MonoBehaviour {
 			"WoopWoop_PREVIEW.mp3",
 		};
 
-		// Only the first file is checked. If it exists, every file is taken as already unpacked.
-		if (!File.Exists(Application.persistentDataPath + "/" + audioFiles[0])) {
+		// While any file is missing, all are unpacked again; a failed read writes nothing.
+		if (!System.Array.TrueForAll(audioFiles, file => File.Exists(Application.persistentDataPath + "/" + file))) {
 			foreach (string fileName in audioFiles) {
 				/* fetch file data */
 				WWW www = new WWW("jar:file://" + Application.dataPath + "!/assets/" + fileName);
 				// Each asset is read completely before its bytes are written.
 				yield return www;
 				
-				File.WriteAllBytes(Application.persistentDataPath + "/" + fileName, www.bytes);
+				if (string.IsNullOrEmpty(www.error)) {
+					File.WriteAllBytes(Application.persistentDataPath + "/" + fileName, www.bytes);
+				}
 			}
 		}
 	}

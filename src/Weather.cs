@@ -119,6 +119,9 @@ public class Weather : MonoBehaviour
 		locationText.text = locationManager.City().Replace("_", " ") + ", " + locationManager.State();
 		WWW www = new WWW(sunshineUrlBase + locationManager.State() + "/" + locationManager.City() + ".json");
 		yield return (www);
+		// A failed request leaves the rest of the view as it was.
+		if (!string.IsNullOrEmpty(www.error))
+			yield break;
 
 		var sunshineData = JSON.Parse(www.text);
         int sunrise = sunshineData["sun_phase"]["sunrise"]["hour"].AsInt;
@@ -126,6 +129,8 @@ public class Weather : MonoBehaviour
 
 		www = new WWW (hourlyUrlBase + locationManager.State() + "/" + locationManager.City() + ".json");
 		yield return (www);
+		if (!string.IsNullOrEmpty(www.error))
+			yield break;
 
 		var weatherData = JSON.Parse(www.text);
 

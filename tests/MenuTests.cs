@@ -67,6 +67,8 @@ public class MenuTests : AppTest
 		Do("UIManager OpenSettings");
 		Assert.False(Shown("DeviceCanvas/Settings"));
 		Assert.EndsWith(" 2", Get<Text>("MultiDeviceSettings/Dropdown/Caption").text);
+		Do("set MultiDeviceSettings/Dropdown 2"); // the blank last entry
+		Assert.EndsWith(" 2", Get<Text>("MultiDeviceSettings/Dropdown/Caption").text);
 		Do("set MultiDeviceSettings/Dropdown 0");
 		Do("set MultiDeviceSettings/FishBiteVibrate On");
 		Do("set MultiDeviceSettings/FishOnAlarmLength 4");

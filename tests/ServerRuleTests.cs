@@ -96,6 +96,21 @@ public class ServerRuleTests : ServerTest
 		Until(() => T("Forecast/Dusk") != "");
 		Assert.Equal("Miami, FL 90", T("Forecast/Location") + " " + T("Forecast/Dusk"));
 	}
+
+	[Fact]
+	public void FailedRequestsKeepWeatherAndGiveForecastNoData()
+	{
+		Do("UIManager OpenWeather");
+		Until(() => Hours.Count > 0);
+		Environment.SetEnvironmentVariable("WWW_SERVER", "http://127.0.0.1:1"); // nothing listens there
+		Do("UIManager OpenForecast");
+		Until(() => T("Forecast/MoonOverhead") != "");
+		Assert.Equal("No Data 0 No Data", T("Forecast/MoonOverhead") + " " + T("Forecast/Dusk") + " " + T("Forecast/MorningTide0"));
+		Do("UIManager OpenWeather");
+		Wait(0.5);
+		Assert.Equal("San Francisco, CA 72°", T("Weather/Location") + " " + T("Weather/Temperature"));
+		Assert.Equal(24, Hours.Count);
+	}
 }
 
 public class ServerNoGpsTests : ServerTest

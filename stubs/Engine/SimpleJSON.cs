@@ -1,6 +1,6 @@
-// Stand-in for SimpleJSON: a small node type over System.Text.Json. A missing key (or text that
-// isn't JSON) gives a node that equals null, counts 0, reads 0 as a number and null as a string; a
-// JSON null reads "null".
+// Stand-in for SimpleJSON: a small node type over System.Text.Json. Text that isn't JSON (an empty
+// reply too) parses to null. A missing key gives a node that equals null, counts 0, reads 0 as a
+// number and null as a string; a JSON null reads "null".
 using System.Globalization;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -12,7 +12,7 @@ namespace SimpleJSON
 		public static JSONNode Parse(string aJSON)
 		{
 			try { return new JSONNode(JsonNode.Parse(aJSON), false); }
-			catch (System.Exception) { return new JSONNode(null, true); }
+			catch (System.Exception) { return null; }
 		}
 	}
 
