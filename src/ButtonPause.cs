@@ -18,7 +18,7 @@ public class ButtonPause : MonoBehaviour
 	void Update()
 	{
 		// The device may also be resumed elsewhere (an alert answered NO)
-		label.text = deviceManager.IsPasued(device) ? "Resume" : "Pause";
+		label.text = deviceManager.IsPaused(device) ? "Resume" : "Pause";
 	}
 
 	// Shows the paused state; DeviceManager pauses the device itself
@@ -29,7 +29,7 @@ public class ButtonPause : MonoBehaviour
 
 	public void Toggle()
 	{
-		if (deviceManager.IsPasued(device))
+		if (deviceManager.IsPaused(device))
 		{
 			deviceManager.Resume(device);
 			label.text = "Pause";

@@ -163,7 +163,7 @@ public class ConnectionManager : MonoBehaviour
         added.species       = entry.species;
         added.weight        = entry.weight;
         added.location      = entry.location;
-        added.condidtions   = entry.condidtions;
+        added.conditions   = entry.conditions;
         added.lureBait      = entry.lureBait;
         added.notes         = entry.notes;
         added.picture       = entry.picture;
@@ -305,7 +305,7 @@ public class ConnectionManager : MonoBehaviour
 			entry.species 		= (string)data["data"][i]["type"];
 			entry.weight 		= (string)data["data"][i]["weight"];
 			entry.location 		= (string)data["data"][i]["city"] + ", " + (string)data["data"][i]["state"];
-			entry.condidtions 	= (string)data["data"][i]["conditions"];
+			entry.conditions 	= (string)data["data"][i]["conditions"];
 			entry.lureBait 		= (string)data["data"][i]["lure_bait"];
 			entry.notes 		= (string)data["data"][i]["notes"];
 

@@ -90,7 +90,7 @@ public class Device : MonoBehaviour
             idText.color = new Color(1.0f, 1.0f, 1.0f, value);
         }
 
-		if (deviceManager.IsPasued(this))
+		if (deviceManager.IsPaused(this))
 		{
 			return;
 		}
@@ -126,7 +126,7 @@ public class Device : MonoBehaviour
 
 		// draw graph
 
-		if (uiManager.IsDeviceVisable())
+		if (uiManager.IsDeviceVisible())
 		{
 			System.Array.Copy(blank, graph, blank.Length);
 

@@ -539,7 +539,7 @@ public class DeviceManager : MonoBehaviour
         return deviceData.isConnected;
     }
 
-    public bool IsPasued(Device device) {
+    public bool IsPaused(Device device) {
         DeviceData deviceData = devices[device];
         return deviceData.paused;
     }
@@ -569,7 +569,7 @@ public class DeviceManager : MonoBehaviour
         return result;
     }
 
-    public float GetSensativity(Device device) {
+    public float GetSensitivity(Device device) {
         DeviceData deviceData = devices[device];
         return deviceData.sliderSensitivity.value;
     }
@@ -588,17 +588,17 @@ public class DeviceManager : MonoBehaviour
         // Process gyroscope data
         if (data.Length == 20) {
             // "Decode"
-            deviceData.pendingGyroValues.Add(EncodeGyro(device, data [1], data [2]));
-            deviceData.pendingGyroValues.Add(EncodeGyro(device, data [3], data [4]));
-            deviceData.pendingGyroValues.Add(EncodeGyro(device, data [5], data [6]));
+            deviceData.pendingGyroValues.Add(DecodeGyro(device, data [1], data [2]));
+            deviceData.pendingGyroValues.Add(DecodeGyro(device, data [3], data [4]));
+            deviceData.pendingGyroValues.Add(DecodeGyro(device, data [5], data [6]));
 
-            deviceData.pendingGyroValues.Add(EncodeGyro(device, data [7], data [8]));
-            deviceData.pendingGyroValues.Add(EncodeGyro(device, data [9], data [10]));
-            deviceData.pendingGyroValues.Add(EncodeGyro(device, data [11], data [12]));
+            deviceData.pendingGyroValues.Add(DecodeGyro(device, data [7], data [8]));
+            deviceData.pendingGyroValues.Add(DecodeGyro(device, data [9], data [10]));
+            deviceData.pendingGyroValues.Add(DecodeGyro(device, data [11], data [12]));
 
-            deviceData.pendingGyroValues.Add(EncodeGyro(device, data [13], data [14]));
-            deviceData.pendingGyroValues.Add(EncodeGyro(device, data [15], data [16]));
-            deviceData.pendingGyroValues.Add(EncodeGyro(device, data [17], data [18]));
+            deviceData.pendingGyroValues.Add(DecodeGyro(device, data [13], data [14]));
+            deviceData.pendingGyroValues.Add(DecodeGyro(device, data [15], data [16]));
+            deviceData.pendingGyroValues.Add(DecodeGyro(device, data [17], data [18]));
         }
         // Process other data
         else if (data.Length == 6 && data[0] == 0x42 && data[5] == 0x0d) {
@@ -629,7 +629,7 @@ public class DeviceManager : MonoBehaviour
         }
     }
 
-    float EncodeGyro(Device device, byte a, byte b) {
+    float DecodeGyro(Device device, byte a, byte b) {
         DeviceData deviceData = devices [device];
 
         // Builds a 16-bit value and reinterprets it as signed: bytes 0xFF, 0xFF give 65535, which

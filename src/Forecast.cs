@@ -60,7 +60,7 @@ public class Forecast : MonoBehaviour {
 	// Update is called once per frame
 	void Update () {
         if (refreshForecast) {
-            StartCoroutine ("GetForcastData");
+            StartCoroutine ("GetForecastData");
             refreshForecast = false;
         }
         // Refreshes once when location polling finishes, not on every frame while it runs.
@@ -78,7 +78,7 @@ public class Forecast : MonoBehaviour {
         refreshForecast = true;
     }
 
-    IEnumerator GetForcastData() {
+    IEnumerator GetForecastData() {
         // Don't bother updating until location data is available
         if (!locationManager.GPSValid() && !locationManager.LocalValid()) {
             yield break;

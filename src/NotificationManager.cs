@@ -17,7 +17,7 @@ public class NotificationManager : MonoBehaviour {
 
 	private AudioSource audioSource;
 	private System.Action<int> alertCallback;
-	private System.Action<string> dataPickerCallback;
+	private System.Action<string> datePickerCallback;
 	private bool showingAlert = false;
 	private bool showingDatePicker = false;
 	private bool fishOnAllowed = true;
@@ -26,7 +26,7 @@ public class NotificationManager : MonoBehaviour {
 	private bool abortVibrate = false;
 	private Device fishOnDevice;
 
-	private int alertLegnthBite;
+	private int alertLengthBite;
 	private int alertLengthOn;
 
 	private bool vibrate;
@@ -65,13 +65,13 @@ public class NotificationManager : MonoBehaviour {
 				float fishBiteThreshold = this.deviceManager.GetFishBiteThreshold(device);
 				string fishOnAlert = this.GetAlertFile(device, SettingAlert.SettingGroup.FishOn);
 				string fishBiteAlert = this.GetAlertFile(device, SettingAlert.SettingGroup.FishBite);
-				float sensativity = this.deviceManager.GetSensativity(device);
-				bool active = !this.deviceManager.IsPasued(device);
+				float sensitivity = this.deviceManager.GetSensitivity(device);
+				bool active = !this.deviceManager.IsPaused(device);
 
 				// Each device's thresholds, alert file, sensitivity and active state are passed to
 				// the native plugin.
 				using(AndroidJavaClass jc = new AndroidJavaClass("com.daldatia.androidplugin.Plugin")) {
-					object[] args = new object[] { device.deviceID, fishOnThreshold, fishBiteThreshold, fishOnAlert, fishBiteAlert, sensativity, active };
+					object[] args = new object[] { device.deviceID, fishOnThreshold, fishBiteThreshold, fishOnAlert, fishBiteAlert, sensitivity, active };
 					jc.CallStatic("SetAlertMessage", args);
 				}
 			}
@@ -134,7 +134,7 @@ public class NotificationManager : MonoBehaviour {
 		// A second picker request while one is open is dropped.
 		if (!this.showingDatePicker) {
 			this.showingDatePicker = true;
-			this.dataPickerCallback = callback;
+			this.datePickerCallback = callback;
 
 			using(AndroidJavaClass jc = new AndroidJavaClass("com.daldatia.androidplugin.Plugin")) {
 				jc.CallStatic("DatePicker");
@@ -143,7 +143,7 @@ public class NotificationManager : MonoBehaviour {
 	}
 
 	public void DatePickerResponse(string result) {
-		this.dataPickerCallback(result);
+		this.datePickerCallback(result);
 		// Another picker can open only after the result has been delivered.
 		this.showingDatePicker = false;
 	}

@@ -4,6 +4,6 @@ using UnityEngine.UI;
 public class Stringer
 {
 	public int id = -1;
-	public string date, species, weight, location, condidtions, lureBait, notes, fileName;
+	public string date, species, weight, location, conditions, lureBait, notes, fileName;
 	public Image picture;
 }

@@ -59,7 +59,7 @@ public class StringerEditor : MonoBehaviour
 		speciesField.text = entry.species;
 		weightField.text = entry.weight;
 		locationField.text = entry.location;
-		conditionsField.text = entry.condidtions;
+		conditionsField.text = entry.conditions;
 		lureBaitField.text = entry.lureBait;
 		notesField.text = entry.notes;
 		picture.sprite = entry.picture != null ? entry.picture.sprite : MakeSprite(defaultPicture, "defaultStringerPicture");
@@ -89,7 +89,7 @@ public class StringerEditor : MonoBehaviour
 		entry.species = speciesField.text;
 		entry.weight = weightField.text;
 		entry.location = locationField.text;
-		entry.condidtions = conditionsField.text;
+		entry.conditions = conditionsField.text;
 		entry.lureBait = lureBaitField.text;
 		entry.notes = notesField.text;
 		if (entry.picture == null)
@@ -109,7 +109,7 @@ public class StringerEditor : MonoBehaviour
 		form.AddField("weight", entry.weight);
 		form.AddField("city", comma < 0 ? entry.location : entry.location.Substring(0, comma));
 		form.AddField("state", comma < 0 ? string.Empty : entry.location.Substring(comma + 2));
-		form.AddField("conditions", entry.condidtions);
+		form.AddField("conditions", entry.conditions);
 		form.AddField("lure_bait", entry.lureBait);
 		form.AddField("notes", entry.notes);
 

@@ -71,7 +71,7 @@ public class UIManager : MonoBehaviour
 		colorPicker.gameObject.SetActive(false);
 	}
 
-	public bool IsDeviceVisable()
+	public bool IsDeviceVisible()
 	{
 		// The device counts as visible only while neither weather screen is up and the menu is not
 		// centered.

@@ -10,10 +10,10 @@ public class WeatherForecast : MonoBehaviour
 	/// <summary>
 	/// Fills one forecast row. The caller formats time and temperature.
 	/// </summary>
-	public void SetData(string time, string temperture, Sprite weatherImage)
+	public void SetData(string time, string temperature, Sprite weatherImage)
 	{
 		timeText.text = time;
-		tempertureText.text = temperture;
+		tempertureText.text = temperature;
 		weatherIcon.sprite = weatherImage;
 	}
 }

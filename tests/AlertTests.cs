@@ -5,7 +5,7 @@ using Xunit;
 public class AlertTests : AppTest
 {
 	static DeviceManager Dm => Get<DeviceManager>("DeviceManager");
-	static bool Paused(string id) => Dm.IsPasued(Get<Device>("DeviceParent/" + id));
+	static bool Paused(string id) => Dm.IsPaused(Get<Device>("DeviceParent/" + id));
 	static int Count(string line) => Said.Count(s => s.StartsWith(line));
 	const string Question = "alert: Alert: Did you catch a fish? [YES] [NO]";
 

@@ -52,7 +52,7 @@ public class DeviceTests : AppTest
 		Start();
 		Do("ble appear AA:01");
 		Assert.Equal(0.9f, PlayerPrefs.GetFloat("AA:01:BiteLineSlider"));
-		Assert.Equal(3f, Dm.GetSensativity(Dev("AA:01")));
+		Assert.Equal(3f, Dm.GetSensitivity(Dev("AA:01")));
 		Assert.Equal(new Vector2(-92, 0), At("AA:01/LeftBiteLine"));
 		Assert.Equal(new Vector2(-120, 0), At("AA:01/LeftFishOnLine"));
 	}
@@ -68,7 +68,7 @@ public class DeviceTests : AppTest
 		Do("ble send AA:01 " + Packet(8192));
 		Assert.Empty(Said);
 		Do("AA:01/PauseButton Toggle");
-		Assert.False(Dm.IsPasued(Dev("AA:01")));
+		Assert.False(Dm.IsPaused(Dev("AA:01")));
 		Assert.False(Shown("AA:01/Paused"));
 		Assert.Contains("PauseButton/Label: Pause", Screen());
 	}

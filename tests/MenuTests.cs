@@ -96,11 +96,11 @@ public class MenuTests : AppTest
 		Do("UIManager OpenMenu");
 		Wait(0.4);
 		Assert.True(ui.menuCanvas.IsCentered());
-		Assert.False(ui.IsDeviceVisable());
+		Assert.False(ui.IsDeviceVisible());
 		Do("UIManager ShowDevice");
 		Wait(0.4);
 		Assert.False(ui.menuCanvas.IsCentered());
-		Assert.True(ui.IsDeviceVisable());
+		Assert.True(ui.IsDeviceVisible());
 	}
 
 	[Theory]
