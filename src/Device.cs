@@ -57,7 +57,7 @@ public class Device : MonoBehaviour
 
 		waveformTexture = new Texture2D(waveWidth, waveHeight, TextureFormat.ARGB32, false);
 
-		graphImage.sprite = Sprite.Create(waveformTexture, new Rect(0, 0, 128, 256), Vector2.zero);
+		graphImage.sprite = Sprite.Create(waveformTexture, new Rect(0, 0, waveWidth, waveHeight), Vector2.zero);
 
 		blank = new Color[waveWidth * waveHeight];
 		for (int i = 0; i < (waveWidth * waveHeight); i++)
@@ -103,7 +103,7 @@ public class Device : MonoBehaviour
 		{
 			while (pending.Count > 0)
 			{
-				start = start == 0 ? 255 : start - 1;
+				start = start == 0 ? waveHeight - 1 : start - 1;
 
 				gyroValues[start] = (pending[0] + 1.0f) * 0.5f; // convert to 0 to 1
 				gyroValues[start] = Mathf.Max(gyroValues[start], 0.0f);
@@ -119,7 +119,7 @@ public class Device : MonoBehaviour
 
 			for (int i = 0; i < count; i++)
 			{
-				start = start == 0 ? 255 : start - 1;
+				start = start == 0 ? waveHeight - 1 : start - 1;
 				gyroValues[start] = toUse;
 			}
 		}

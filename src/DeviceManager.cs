@@ -407,7 +407,7 @@ public class DeviceManager : MonoBehaviour
             }
             else {
                 // Maps the index onto 0 to 1: with 4 devices, index 2 gives 2 / 3, about 0.67.
-                deviceScrollRect.horizontalNormalizedPosition = ((float)ind) / ((float)(devices.Count - 1));
+                deviceScrollRect.horizontalNormalizedPosition = (float)ind / (devices.Count - 1);
             }
         }
         // Smooth scrolling

@@ -263,7 +263,7 @@ public class NotificationManager : MonoBehaviour {
 	/* CONFIG */
 	private AudioClip GetAlertSound(Device device, SettingAlert.SettingGroup group, int length) {
 		
-		string sound = ((device.deviceID + ":") + (group.ToString() + SettingAlert.SettingCategory.Alarm.ToString()));
+		string sound = device.deviceID + ":" + group.ToString() + SettingAlert.SettingCategory.Alarm.ToString();
 		int alarm = PlayerPrefs.GetInt(sound, 0);
 
 		List<AudioClip> audioClips;
@@ -286,12 +286,12 @@ public class NotificationManager : MonoBehaviour {
 		int defaultValue = (group == SettingAlert.SettingGroup.FishOn) ? 10 : 1;
 		// The key is the device ID and the group and category names. For example, device ID 7
 		// gives "7:FishOnAlarmLength".
-		string key = (device.deviceID + ":") + (group.ToString() + SettingAlert.SettingCategory.AlarmLength.ToString());
+		string key = device.deviceID + ":" + group.ToString() + SettingAlert.SettingCategory.AlarmLength.ToString();
 		return PlayerPrefs.GetInt(key, defaultValue);
 	}
 
 	private string GetAlertFile(Device device, SettingAlert.SettingGroup group) {
-		string sound = ((device.deviceID + ":") + (group.ToString() + SettingAlert.SettingCategory.Alarm.ToString()));
+		string sound = device.deviceID + ":" + group.ToString() + SettingAlert.SettingCategory.Alarm.ToString();
 		int alarm = PlayerPrefs.GetInt(sound, 0);
 
 		string alertFile = string.Empty;
@@ -320,18 +320,18 @@ public class NotificationManager : MonoBehaviour {
 	}
 
 	private bool ShouldVibrate(Device device, SettingAlert.SettingGroup group) {
-		string vibrate = ((device.deviceID + ":") + (group.ToString() + SettingAlert.SettingCategory.Vibrate.ToString()));
-		return (PlayerPrefs.GetInt(vibrate, 0) == 1) ? true : false;
+		string vibrate = device.deviceID + ":" + group.ToString() + SettingAlert.SettingCategory.Vibrate.ToString();
+		return PlayerPrefs.GetInt(vibrate, 0) == 1;
 	}
 
 	private bool ShouldFlash(Device device, SettingAlert.SettingGroup group) {
-		string flash = ((device.deviceID + ":") + (group.ToString() + SettingAlert.SettingCategory.Flash.ToString()));
-		return (PlayerPrefs.GetInt(flash, 0) == 1) ? true : false;
+		string flash = device.deviceID + ":" + group.ToString() + SettingAlert.SettingCategory.Flash.ToString();
+		return PlayerPrefs.GetInt(flash, 0) == 1;
 	}
 
 	private bool ShouldLaunchCamera(Device device, SettingAlert.SettingGroup group) {
-		string camera = ((device.deviceID + ":") + (group.ToString() + SettingAlert.SettingCategory.AutoCamera.ToString()));
-		return (PlayerPrefs.GetInt(camera, 0) == 1) ? true : false;
+		string camera = device.deviceID + ":" + group.ToString() + SettingAlert.SettingCategory.AutoCamera.ToString();
+		return PlayerPrefs.GetInt(camera, 0) == 1;
 	}
 
 	/* Actions */
@@ -364,7 +364,6 @@ public class NotificationManager : MonoBehaviour {
 
 	private IEnumerator UnpackAudio() {
 		string[] audioFiles = {
-			"AlarmAlert_FISHBITE.mp3",
 			"AlarmAlert_FISHBITE.mp3",
 			"AlarmAlert_FISHON.mp3",
 			"AlarmAlert_PREVIEW.mp3",
